@@ -10,7 +10,6 @@ using System.Threading;
 using System.Security.Cryptography;
 using AForge;
 using AForge.Imaging;
-using AForge.Imaging.Filters;
 using AForge.Math.Geometry;
 
 namespace LightgunMono

@@ -245,4 +245,21 @@ namespace LightgunMono {
         [DllImport("CameraInterface.so")]
         public static extern void ResetUsbFor(string str);
     }
+
+    /// <summary>
+    /// A video frame as the camera library returns it: Data points at the frame's pixels, Size is their count of bytes.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct videoframeBuffer {
+        public IntPtr Data;
+        public int Size;
+    }
+
+    /// <summary>
+    /// A camera control's value as the GetCameraControl* imports return it.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct CameraControlGet {
+        public int Value;
+    }
 }
