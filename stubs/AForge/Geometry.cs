@@ -25,7 +25,8 @@ namespace AForge.Math.Geometry
 
         /// <summary>
         /// The corners are the vertices of the points' convex hull less those that lie within the tolerance of
-        /// the line between their neighbours; true when every edge point lies within it of the polygon's sides.
+        /// the line between their neighbours; true when the edge points lie within it of the polygon's sides on
+        /// average, as do those of a border that runs off the image once the image's corner is added to them.
         /// </summary>
         public bool IsConvexPolygon(List<IntPoint> edgePoints, out List<IntPoint> corners)
         {
@@ -67,6 +68,7 @@ namespace AForge.Math.Geometry
             corners = Hull;
             if (corners.Count < 3) return false;
 
+            double TotalDistance = 0;
             foreach (IntPoint Point in edgePoints)
             {
                 double Nearest = double.MaxValue;
@@ -74,9 +76,9 @@ namespace AForge.Math.Geometry
                 {
                     Nearest = System.Math.Min(Nearest, DistanceToSegment(Point, corners[i], corners[(i + 1) % corners.Count]));
                 }
-                if (Nearest > Tolerance) return false;
+                TotalDistance += Nearest;
             }
-            return true;
+            return TotalDistance / edgePoints.Count <= Tolerance;
         }
 
         /// <summary>
