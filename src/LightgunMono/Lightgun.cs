@@ -1966,8 +1966,8 @@ namespace LightgunMono
 
                 if (boolCameraIsUpsideDown)
                 {
-                    ShotRatioX = 50 - ShotRatios[0] + 50;
-                    ShotRatioY = 50 - ShotRatios[1] + 50;
+                    ShotRatioX = 50 - ShotRatioX + 50;
+                    ShotRatioY = 50 - ShotRatioY + 50;
                 }
 
                 WillUpdateSerial = true;
