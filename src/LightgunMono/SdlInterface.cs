@@ -12,7 +12,6 @@ namespace LightgunMono
         const string SdlLibrary = "libSDL2-2.0.so.0";
         const uint SDL_INIT_VIDEO = 0x20;
         const uint SDL_WINDOW_FULLSCREEN_DESKTOP = 0x1001;
-        const int SDL_WINDOWPOS_CENTERED = 0x2FFF0000;
 
         [StructLayout(LayoutKind.Sequential)]
         struct SDL_Rect
@@ -28,6 +27,7 @@ namespace LightgunMono
         }
 
         [DllImport(SdlLibrary)] static extern int SDL_Init(uint flags);
+        [DllImport(SdlLibrary)] static extern int SDL_GetDisplayBounds(int displayIndex, out SDL_Rect rect);
         [DllImport(SdlLibrary)] static extern IntPtr SDL_CreateWindow(string title, int x, int y, int w, int h, uint flags);
         [DllImport(SdlLibrary)] static extern IntPtr SDL_CreateRenderer(IntPtr window, int index, uint flags);
         [DllImport(SdlLibrary)] static extern void SDL_GetWindowSize(IntPtr window, out int w, out int h);
@@ -53,7 +53,9 @@ namespace LightgunMono
                 if (Window != IntPtr.Zero) return;
                 BorderWidth = intBorderWidth;
                 if (SDL_Init(SDL_INIT_VIDEO) != 0) throw new Exception("SDL could not start: " + Marshal.PtrToStringAnsi(SDL_GetError()));
-                Window = SDL_CreateWindow("LightgunMono", SDL_WINDOWPOS_CENTERED, SDL_WINDOWPOS_CENTERED, 640, 480, boolFullScreen ? SDL_WINDOW_FULLSCREEN_DESKTOP : 0);
+                SDL_Rect Display;
+                SDL_GetDisplayBounds(0, out Display);
+                Window = SDL_CreateWindow("LightgunMono", Display.X, Display.Y, Display.W, Display.H, boolFullScreen ? SDL_WINDOW_FULLSCREEN_DESKTOP : 0);
                 if (Window == IntPtr.Zero) throw new Exception("SDL could not open a window: " + Marshal.PtrToStringAnsi(SDL_GetError()));
                 Renderer = SDL_CreateRenderer(Window, -1, 0);
                 DrawScreen(false);
