@@ -238,8 +238,8 @@ namespace LightgunMono.Tests
                 Driver Player = new Driver();
                 Player["LowResource"] = true;
                 Player.Connect();
-                Task Loop = Task.Run(() => Player.Run(CentredScreen(), 60));
-                System.Threading.Thread.Sleep(300);
+                Task Loop = Task.Run(() => Player.Run(CentredScreen(), 100));
+                Driver.WaitUntil(() => (int)Player["Count"] > 3601 - 100 + 20);
                 Assert.Empty(Gun.Positions);
                 Gun.Send("120");
                 Loop.Wait();
