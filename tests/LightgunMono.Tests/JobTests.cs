@@ -50,7 +50,7 @@ namespace LightgunMono.Tests
                 Player.Connect();
                 Player.Run(Screen.WriteFrames(new[] { new Screen(420, 300, 0.3, 0.1, 0.3, 0.4) }), 3);
                 //the camera is upside down, and the gunsight lies 4.9% above it
-                Gun.WaitFor(l => l.StartsWith("40 ") && Gun.Positions.Count == 3);
+                Driver.WaitUntil(() => Gun.Positions.Count == 3);
                 AssertPosition(Gun.Positions.Last(), 100 - 30, 100 - 40 - 4.9);
             }
         }
@@ -75,7 +75,7 @@ namespace LightgunMono.Tests
                 Player2Run.Wait();
                 Assert.Contains("60 0 100 0 255", Gun1.Received);
                 Assert.Contains("60 0 100 0 254", Gun2.Received);
-                Gun2.WaitFor(l => Gun2.Positions.Count == 5);
+                Driver.WaitUntil(() => Gun2.Positions.Count == 5);
                 AssertPosition(Gun1.Positions.Last(), 50, 50 - 4.9);
                 //player 2 aims 10% of the image (16% of the screen) to the left, which the upside-down camera turns right
                 AssertPosition(Gun2.Positions.Last(), 50 + 640 * 0.1 / 400 * 100, 50 - 4.9);
@@ -152,7 +152,7 @@ namespace LightgunMono.Tests
                 Gun.WaitFor(l => l.StartsWith("40 "));
                 Gun.Send("254,1,2,0");
                 Loop.Wait();
-                Gun.WaitFor(l => Gun.Positions.Count == 40);
+                Driver.WaitUntil(() => Gun.Positions.Count == 40);
                 Driver.WaitUntil(() => Secondary.Received.Count >= 41 * 6);
                 List<byte[]> Messages = new List<byte[]>();
                 for (int i = 0; i + 6 <= Secondary.Received.Count; i += 6) Messages.Add(Secondary.Received.Skip(i).Take(6).ToArray());
@@ -223,7 +223,7 @@ namespace LightgunMono.Tests
                 Player["boolSmooth"] = true;
                 Player.Connect();
                 Player.Run(CentredScreen(), 12);
-                Gun.WaitFor(l => Gun.Positions.Count >= 5);
+                Driver.WaitUntil(() => Gun.Positions.Count >= 5);
                 System.Threading.Thread.Sleep(300);
                 Assert.Equal(5, Gun.Positions.Count);
             }
@@ -259,7 +259,7 @@ namespace LightgunMono.Tests
                 Player.Connect();
                 Player.Run(Screen.WriteFrames(new[] { new Screen(320, 240, 0.2, 0, 0.4, 0.6, true) }), 3);
                 //held sideways, the gunsight lies to the side of the camera
-                Gun.WaitFor(l => Gun.Positions.Count == 3);
+                Driver.WaitUntil(() => Gun.Positions.Count == 3);
                 AssertPosition(Gun.Positions.Last(), 40 - 4.9, 60);
             }
         }

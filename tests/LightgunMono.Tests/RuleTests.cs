@@ -67,7 +67,7 @@ namespace LightgunMono.Tests
                 //the whole screen, then the gun closer to its top left, so that its border runs off the image's edges
                 string Frames = Screen.WriteFrames(new[] { new Screen(600, 440, 0, 0, 0.5, 0.5) }, new[] { new Screen(600, 440, 0, 0, 0.3, 0.3) });
                 Player.Run(Frames, 2);
-                Gun.WaitFor(l => Gun.Positions.Count == 2);
+                Driver.WaitUntil(() => Gun.Positions.Count == 2);
                 Assert.False((bool)Player["boolGotFullMatch"]);
                 JobTests.AssertPosition(Gun.Positions.Last(), 100 - 30, 100 - 30 - 4.9);
             }
@@ -85,7 +85,7 @@ namespace LightgunMono.Tests
                 Screen Bigger = new Screen(160, 460, 0, 0, 0.5, 0.5, false, 550, 240);
                 string Frames = Screen.WriteFrames(new[] { new Screen(200, 150, 0, 0, 0.5, 0.5) }, new[] { new Screen(200, 150, 0, 0, 0.4, 0.6), Bigger });
                 Player.Run(Frames, 2);
-                Gun.WaitFor(l => Gun.Positions.Count == 2);
+                Driver.WaitUntil(() => Gun.Positions.Count == 2);
                 Assert.True((bool)Player["boolGotNewLastreadings"]);
                 JobTests.AssertPosition(Gun.Positions.Last(), 100 - 40, 100 - 60 - 4.9);
             }
