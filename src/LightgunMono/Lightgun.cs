@@ -229,7 +229,7 @@ namespace LightgunMono
                         {
                             if (CheckIfSerialIsLorlevikLightgun(i))
                             {
-                                if (CurrentLightgunIndex == TargetLightgunIndex || OtherLightgunIndex > 0)
+                                if (CurrentLightgunIndex == TargetLightgunIndex || OtherLightgunIndex > -1)
                                 {
                                     strSerialPortWrite = "/dev/ttyACM" + i.ToString();
                                     Console.WriteLine(LightgunGunName + " Found Lightgun at /dev/ttyACM" + i.ToString());
@@ -269,6 +269,7 @@ namespace LightgunMono
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                if (Serial_tty != null) CloseSerial();
             }
             PlayerText = "Exit Lightgun1";
             if (Player2) PlayerText = "Exit Lightgun2";
@@ -600,7 +601,7 @@ namespace LightgunMono
             AutoSaveCalibrationInLightgun = ConfigurationManager.AppSettings["AutoSaveCalibrationInLightgun"] == "1";
 
             TestMode = ConfigurationManager.AppSettings["Test"] == "1";
-            if (ConfigurationManager.AppSettings["PS2FlashDelay"] != null)
+            if (ConfigurationManager.AppSettings["PS2FlashDelay" + playertext] != null)
             {
                 PS2FlashDelay = Convert.ToInt32(ConfigurationManager.AppSettings["PS2FlashDelay" + playertext]);
 
@@ -816,6 +817,7 @@ namespace LightgunMono
         void CloseSerial()
         {
             Serial_tty.Close();
+            if (Serial_tty_secondary != null) Serial_tty_secondary.Close();
         }
         void SetupSecondarySerial()
         {
@@ -1910,7 +1912,7 @@ namespace LightgunMono
                     ShotRatios = GetXYPercentagesMatrix(cornerPoints, ImageCentreX, ImageCentreY, intBMWidth, intBMHeight);
                     ShotRatioX = ShotRatios[0];
                     ShotRatioY = ShotRatios[1];
-                    if (boolCloseMode)
+                    if (boolCloseMode && intLastFullMatchWidth > 0)
                     {
                         if (blobs[largestAreaIndex].Rectangle.Right == intBMWidth && blobs[largestAreaIndex].Rectangle.Bottom == intBMHeight)
                         {
