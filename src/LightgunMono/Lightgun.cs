@@ -89,7 +89,7 @@ namespace LightgunMono
         int ColourSearchRed;
         int ColourSearchGreen;
         int ColourSearchBlue;
-        int FilterRadiousSquared;
+        int FilterRadiusSquared;
         bool boolAnalyseCorners = true;
         bool boolThinSdlBorder = false;
         bool boolSmooth = false;
@@ -567,7 +567,7 @@ namespace LightgunMono
             ColourSearchGreen = Convert.ToInt16(intColourMatchGreen);
             ColourSearchBlue = Convert.ToInt16(intColourMatchBlue);
             FilterRadius = Convert.ToInt16(strColourMatchRange);
-            FilterRadiousSquared = Convert.ToInt32(FilterRadius * FilterRadius);
+            FilterRadiusSquared = Convert.ToInt32(FilterRadius * FilterRadius);
             intConsoleOutputVerbose0to2 = Convert.ToInt16(ConfigurationManager.AppSettings["ConsoleOutputVerbose0to2"]);
             if (intConsoleOutputVerbose0to2 > 1) intConsoleOutputVerbose0to2 = 1;
             boolMatchOnlyWherePointing = ConfigurationManager.AppSettings["MatchOnlyWherePointing"] == "1";
@@ -1505,31 +1505,31 @@ namespace LightgunMono
             
             if (intAlgorithm == 1)
             {
-                int intStartX = bm.Width;
-                int intStartY = bm.Height;
+                int intAreaWidth = bm.Width;
+                int intAreaHeight = bm.Height;
                 int PosX = 0;
                 int PosY = 0;
-                int BmArea = bm.Width / 2;
+                int BmWidth = bm.Width / 2;
                 int BmHeight = bm.Height / 2;
                 int BlackAreaLeft = 0;
                 int BlackAreaTop = 0;
-                AForge.Rectangle bmArea = new AForge.Rectangle(PosX, PosY, intStartX, intStartY);
+                AForge.Rectangle bmArea = new AForge.Rectangle(PosX, PosY, intAreaWidth, intAreaHeight);
                 if (boolReduceWindow && boolGotNewLastreadings)
                 {
 
-                    intStartX = intLastWidthFound * 2;
-                    intStartY = intLastHeightFound * 2;
+                    intAreaWidth = intLastWidthFound * 2;
+                    intAreaHeight = intLastHeightFound * 2;
                     PosX = intLastLeftSideFound * 2;
                     PosY = intLastTopSideFound * 2;
-                    bmArea = new AForge.Rectangle(PosX, PosY, intStartX, intStartY);
-                    BmArea = intLastWidthFound;
+                    bmArea = new AForge.Rectangle(PosX, PosY, intAreaWidth, intAreaHeight);
+                    BmWidth = intLastWidthFound;
                     BmHeight = intLastHeightFound;
                     BlackAreaLeft = intLastLeftSideFound;
                     BlackAreaTop = intLastTopSideFound;
 
                 }
                 if (intConsoleOutputVerbose0to2 > 1) Console.WriteLine("Locked Image1-" + (dtStart - DateTime.Now).Milliseconds.ToString());
-                FilteredImage = new AForge.Bitmap(BmArea, BmHeight, 3);
+                FilteredImage = new AForge.Bitmap(BmWidth, BmHeight, 3);
                 FilteredImage.PixelWidth = 1;
                 FilteredImage.Stride = FilteredImage.Width * FilteredImage.PixelWidth;
   
@@ -2127,7 +2127,7 @@ namespace LightgunMono
                         && !((differenceRed * differenceRed)
                             + (differenceGreen * differenceGreen)
                             + (differenceBlue * differenceBlue)
-                            > (FilterRadiousSquared)))
+                            > (FilterRadiusSquared)))
             {
                 return true;
             }
@@ -2180,7 +2180,7 @@ namespace LightgunMono
                     int DifferenceBlue = ColourSearchBlue - BlueValue;
 
                     if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                        !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                        !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                     {//if it's the colour we want set it white
                         currentLineResult[x] = 255;
                     }
@@ -2199,7 +2199,7 @@ namespace LightgunMono
                         DifferenceBlue = ColourSearchBlue - BlueValue;
 
                         if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                            !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                            !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                         {//if it's the colour we want set it white
                             currentLineResult[x] = 255;
                         }
@@ -2217,7 +2217,7 @@ namespace LightgunMono
                             DifferenceGreen = ColourSearchGreen - GreenValue;
                             DifferenceBlue = ColourSearchBlue - BlueValue;
                             if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                                !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                                !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                             {//if it's the colour we want set it white
                                 currentLineResult[x] = 255;
                             }
@@ -2235,7 +2235,7 @@ namespace LightgunMono
                                 DifferenceGreen = ColourSearchGreen - GreenValue;
                                 DifferenceBlue = ColourSearchBlue - BlueValue;
                                 if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                                    !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                                    !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                                 {//if it's the colour we want set it white
                                     currentLineResult[x] = 255;
                                 }
@@ -2275,7 +2275,7 @@ namespace LightgunMono
             int DifferenceRed;
             int DifferenceGreen;
             int DifferenceBlue;
-            int PositionLocalisation;
+            int PixelLocation;
             for (int y = 0; y < greyBMdata.Height; ++y)
             {
                 byte* currentLineCamera1 = datascan0 + (2 * y * dataStride) + (bmArea.Left*PixelWidthFinal)  + (bmArea.Top * dataStride);
@@ -2284,10 +2284,10 @@ namespace LightgunMono
                 for (int x = 0; x < greyBMdata.Width; ++x)
                 {
                    
-                    PositionLocalisation = x * 2 * PixelSize;
-                    BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                    GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                    RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                    PixelLocation = x * 2 * PixelSize;
+                    BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                    GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                    RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                     RedValue = currentLineCamera1[RedPositionLocation];
                     GreenValue = currentLineCamera1[GreenPositionLocation];
@@ -2297,16 +2297,16 @@ namespace LightgunMono
                     DifferenceBlue = ColourSearchBlue - BlueValue;
 
                     if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                        !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                        !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                     {//if it's the colour we want set it white
                         currentLineResult[x] = 255;
                     }
                     else
                     {
-                        PositionLocalisation = (x * 2 +1) * PixelSize;
-                        BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                        GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                        RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                        PixelLocation = (x * 2 +1) * PixelSize;
+                        BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                        GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                        RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                         RedValue = currentLineCamera1[RedPositionLocation];
                         GreenValue = currentLineCamera1[GreenPositionLocation];
@@ -2316,16 +2316,16 @@ namespace LightgunMono
                         DifferenceBlue = ColourSearchBlue - BlueValue;
 
                         if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                            !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                            !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                         {//if it's the colour we want set it white
                             currentLineResult[x] = 255;
                         }
                         else
                         {
-                            PositionLocalisation = x * 2 * PixelSize;
-                            BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                            GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                            RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                            PixelLocation = x * 2 * PixelSize;
+                            BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                            GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                            RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                             RedValue = currentLineCamera2[RedPositionLocation];
                             GreenValue = currentLineCamera2[GreenPositionLocation];
@@ -2334,16 +2334,16 @@ namespace LightgunMono
                             DifferenceGreen = ColourSearchGreen - GreenValue;
                             DifferenceBlue = ColourSearchBlue - BlueValue;
                             if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                                !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                                !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                             {//if it's the colour we want set it white
                                 currentLineResult[x] = 255;
                             }
                             else
                             {
-                                PositionLocalisation = (x * 2 + 1) * PixelSize;
-                                BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                                GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                                RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                                PixelLocation = (x * 2 + 1) * PixelSize;
+                                BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                                GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                                RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                                 RedValue = currentLineCamera2[RedPositionLocation];
                                 GreenValue = currentLineCamera2[GreenPositionLocation];
@@ -2352,7 +2352,7 @@ namespace LightgunMono
                                 DifferenceGreen = ColourSearchGreen - GreenValue;
                                 DifferenceBlue = ColourSearchBlue - BlueValue;
                                 if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                                    !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                                    !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                                 {//if it's the colour we want set it white
                                     currentLineResult[x] = 255;
                                 }
@@ -2389,7 +2389,7 @@ namespace LightgunMono
             int DifferenceGreen;
             int DifferenceBlue;
 
-            int PositionLocalisation;
+            int PixelLocation;
             for (int y = 0; y < greyBMdata.Height; ++y)
             {
                 byte* currentLineCamera1 = datascan0 + (2 * y * dataStride) +(bmArea.Left * 3)+(bmArea.Top*dataStride);
@@ -2398,10 +2398,10 @@ namespace LightgunMono
                 for (int x = 0; x < greyBMdata.Width; ++x)
                 {
 
-                    PositionLocalisation = x * 2 * PixelSize;
-                    BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                    GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                    RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                    PixelLocation = x * 2 * PixelSize;
+                    BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                    GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                    RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                     RedValue = currentLineCamera1[RedPositionLocation];
                     GreenValue = currentLineCamera1[GreenPositionLocation];
@@ -2411,16 +2411,16 @@ namespace LightgunMono
                     DifferenceBlue = ColourSearchBlue - BlueValue;
 
                     if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                        !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                        !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                     {//if it's the colour we want set it white
                         currentLineResult[x] = 255;
                     }
                     else
                     {
-                        PositionLocalisation = (x * 2 + 1) * PixelSize;
-                        BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                        GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                        RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                        PixelLocation = (x * 2 + 1) * PixelSize;
+                        BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                        GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                        RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                         RedValue = currentLineCamera1[RedPositionLocation];
                         GreenValue = currentLineCamera1[GreenPositionLocation];
@@ -2430,16 +2430,16 @@ namespace LightgunMono
                         DifferenceBlue = ColourSearchBlue - BlueValue;
 
                         if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                            !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                            !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                         {//if it's the colour we want set it white
                             currentLineResult[x] = 255;
                         }
                         else
                         {
-                            PositionLocalisation = x * 2 * PixelSize;
-                            BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                            GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                            RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                            PixelLocation = x * 2 * PixelSize;
+                            BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                            GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                            RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                             RedValue = currentLineCamera2[RedPositionLocation];
                             GreenValue = currentLineCamera2[GreenPositionLocation];
@@ -2448,16 +2448,16 @@ namespace LightgunMono
                             DifferenceGreen = ColourSearchGreen - GreenValue;
                             DifferenceBlue = ColourSearchBlue - BlueValue;
                             if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                                !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                                !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                             {//if it's the colour we want set it white
                                 currentLineResult[x] = 255;
                             }
                             else
                             {
-                                PositionLocalisation = (x * 2 + 1) * PixelSize;
-                                BluePositionLocation = PositionLocalisation + BlueChannel; // value = 0 or 3 for orig image
-                                GreenPositionLocation = PositionLocalisation + GreenChannel; // value = 1 or 4 for orig image
-                                RedPositionLocation = PositionLocalisation + RedChannel; // value = 2 or 5 for orig image
+                                PixelLocation = (x * 2 + 1) * PixelSize;
+                                BluePositionLocation = PixelLocation + BlueChannel; // value = 0 or 3 for orig image
+                                GreenPositionLocation = PixelLocation + GreenChannel; // value = 1 or 4 for orig image
+                                RedPositionLocation = PixelLocation + RedChannel; // value = 2 or 5 for orig image
 
                                 RedValue = currentLineCamera2[RedPositionLocation];
                                 GreenValue = currentLineCamera2[GreenPositionLocation];
@@ -2466,7 +2466,7 @@ namespace LightgunMono
                                 DifferenceGreen = ColourSearchGreen - GreenValue;
                                 DifferenceBlue = ColourSearchBlue - BlueValue;
                                 if ((BlueValue > (intMinBrightnessB) || GreenValue > (intMinBrightnessG) || RedValue > (intMinBrightnessR)) &&
-                                    !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiousSquared)))
+                                    !((DifferenceRed * DifferenceRed) + (DifferenceGreen * DifferenceGreen) + (DifferenceBlue * DifferenceBlue) > (FilterRadiusSquared)))
                                 {//if it's the colour we want set it white
                                     currentLineResult[x] = 255;
                                 }
