@@ -563,11 +563,11 @@ namespace LightgunMono
             dblAntiJitterPercentage = 1;
             if (boolSmooth) boolEnableAntiJitter = true;
             //calculations
-            ColourSearchRed = Convert.ToInt16(intColourMatchRed);
-            ColourSearchGreen = Convert.ToInt16(intColourMatchGreen);
-            ColourSearchBlue = Convert.ToInt16(intColourMatchBlue);
+            ColourSearchRed = intColourMatchRed;
+            ColourSearchGreen = intColourMatchGreen;
+            ColourSearchBlue = intColourMatchBlue;
             FilterRadius = Convert.ToInt16(strColourMatchRange);
-            FilterRadiusSquared = Convert.ToInt32(FilterRadius * FilterRadius);
+            FilterRadiusSquared = FilterRadius * FilterRadius;
             intConsoleOutputVerbose0to2 = Convert.ToInt16(ConfigurationManager.AppSettings["ConsoleOutputVerbose0to2"]);
             if (intConsoleOutputVerbose0to2 > 1) intConsoleOutputVerbose0to2 = 1;
             boolMatchOnlyWherePointing = ConfigurationManager.AppSettings["MatchOnlyWherePointing"] == "1";
@@ -1042,13 +1042,12 @@ namespace LightgunMono
         }
         void MainLoopMiddle()
         {
-            bm = new AForge.Bitmap((int)Convert.ToInt16(intCameraResX), (int)Convert.ToInt16(intCameraResY), 3);
+            bm = new AForge.Bitmap(Convert.ToInt16(intCameraResX), Convert.ToInt16(intCameraResY), 3);
             bmData = bm.LockBits(new AForge.Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite);
             bmData.PixelWidth = 3;
             bmData.Stride = bm.Width * bmData.PixelWidth;
 
             if (intConsoleOutputVerbose0to2 > 1) Console.WriteLine("About to start processing video frames.");
-            byte[] ReadData;
             int TestCount = 3600;
             while ((Count <= TestCount || boolInCalibrationMode == true) && ExitApp == false)
             {
@@ -1295,7 +1294,6 @@ namespace LightgunMono
         }
         string GetListOfVideoDevices()
         {
-            bool WeGotMatch = false;
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = "sh";
             startInfo.UseShellExecute = false;
@@ -1511,8 +1509,6 @@ namespace LightgunMono
                 int PosY = 0;
                 int BmWidth = bm.Width / 2;
                 int BmHeight = bm.Height / 2;
-                int BlackAreaLeft = 0;
-                int BlackAreaTop = 0;
                 AForge.Rectangle bmArea = new AForge.Rectangle(PosX, PosY, intAreaWidth, intAreaHeight);
                 if (boolReduceWindow && boolGotNewLastreadings)
                 {
@@ -1524,8 +1520,6 @@ namespace LightgunMono
                     bmArea = new AForge.Rectangle(PosX, PosY, intAreaWidth, intAreaHeight);
                     BmWidth = intLastWidthFound;
                     BmHeight = intLastHeightFound;
-                    BlackAreaLeft = intLastLeftSideFound;
-                    BlackAreaTop = intLastTopSideFound;
 
                 }
                 if (intConsoleOutputVerbose0to2 > 1) Console.WriteLine("Locked Image1-" + (dtStart - DateTime.Now).Milliseconds.ToString());
@@ -1571,7 +1565,6 @@ namespace LightgunMono
             int largestAreaIndex = -1;
                     for (int i = 0, n = blobs.Length; i < n; i++)
                     {
-                        bool WeAreStillOkay = true;
                         edgePoints = blobCounter.GetBlobsEdgePoints(blobs[i]);
 
 
@@ -1719,10 +1712,8 @@ namespace LightgunMono
                     }
                 }
                 shapeChecker.IsConvexPolygon(edgePoints, out cornerPoints);
-                double ImageCentreX = intBMWidth / 2;
-                double ImageCentreY = intBMHeight / 2;
-                ImageCentreX = (intBMWidth / 2) + (((dblCalibrateX / 100)) * intBMWidth *  intCameraIsUpsideDown);
-                ImageCentreY = (intBMHeight / 2) + (((dblCalibrateY / 100)) * intBMHeight *  intCameraIsUpsideDown);
+                double ImageCentreX = (intBMWidth / 2) + (((dblCalibrateX / 100)) * intBMWidth *  intCameraIsUpsideDown);
+                double ImageCentreY = (intBMHeight / 2) + (((dblCalibrateY / 100)) * intBMHeight *  intCameraIsUpsideDown);
 
                 //lets move the cornerpoints to 0,0 for the percentage calculation
                 if (boolReduceWindow && boolGotNewLastreadings)
@@ -1941,7 +1932,7 @@ namespace LightgunMono
                     ShotRatios = GetXYPercentagesMatrix(cornerPoints, ImageCentreX, ImageCentreY, intBMWidth, intBMHeight);
                     ShotRatioX = ShotRatios[0];
                     ShotRatioY = ShotRatios[1];
-                    double[] FrontSight=new double[2];
+                    double[] FrontSight;
                     if (!boolCameraIsUpsideDown)
                     {
                         FrontSight = WorkOutCentreOfQuad(cornerPoints, 0, dblYOffsetGunsight, intBMWidth, intBMHeight);
@@ -2009,8 +2000,6 @@ namespace LightgunMono
 
                     //we need to determine if the blob has reached the view limits, if it has we need to cancel out of revealing area mode as it's 
                     //likely that a blob is at an edge.
-                    int tempWidthFound = (int)intLastWidthFound;
-                    int tempHeightFound = (int)intLastHeightFound;
                     intLastWidthFound = Convert.ToInt16(intLastWidthFound * 1.3);
                     intLastHeightFound = Convert.ToInt16(intLastHeightFound * 1.3);
                     if (intLastLeftSideFound < 0) intLastLeftSideFound = 0;
@@ -2549,10 +2538,7 @@ namespace LightgunMono
                     ArrangedPoints.Add(bottomRightCorner);
                 }
             }
-            double[] FrontSight = new double[2];
-            FrontSight = Transforms.TransformSinglePoint(ArrangedPoints, OffsetX, OffsetY, CamWidth / 2, CamHeight / 2, CamWidth, CamHeight);
-
-            return FrontSight;
+            return Transforms.TransformSinglePoint(ArrangedPoints, OffsetX, OffsetY, CamWidth / 2, CamHeight / 2, CamWidth, CamHeight);
         }
         public double[] GetXYPercentagesMatrix(List<IntPoint> corners, double CentreX, double CentreY, int CamWidth, int CamHeight)
         {
@@ -2600,7 +2586,6 @@ namespace LightgunMono
             //End Process the corners
 
 
-            double[] ShotRatios = null;
             List<IntPoint> ArrangedPoints = new List<IntPoint>();
             if (CheckDistanceBetweenTwoPoints(topLeftCorner, bottomLeftCorner) > CheckDistanceBetweenTwoPoints(topLeftCorner, topRightCorner) || strGangstaSetting == "")
             {
@@ -2630,10 +2615,7 @@ namespace LightgunMono
                     }
 
             }
-            ShotRatios = Transforms.GetXYBack(ArrangedPoints, CentreX, CentreY, CamWidth, CamHeight);
-            
-
-            return ShotRatios;
+            return Transforms.GetXYBack(ArrangedPoints, CentreX, CentreY, CamWidth, CamHeight);
         }
         public double CheckDistanceBetweenTwoPoints(IntPoint PointA, IntPoint PointB)
         {
