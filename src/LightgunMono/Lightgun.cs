@@ -2381,8 +2381,8 @@ namespace LightgunMono
             int PixelLocation;
             for (int y = 0; y < greyBMdata.Height; ++y)
             {
-                byte* currentLineCamera1 = datascan0 + (2 * y * dataStride) +(bmArea.Left * 3)+(bmArea.Top*dataStride);
-                byte* currentLineCamera2 = datascan0 + ((2 * y + 1) * dataStride) + (bmArea.Left * 3) + (bmArea.Top * dataStride);
+                byte* currentLineCamera1 = datascan0 + (2 * y * dataStride) +(bmArea.Left * PixelSize)+(bmArea.Top*dataStride);
+                byte* currentLineCamera2 = datascan0 + ((2 * y + 1) * dataStride) + (bmArea.Left * PixelSize) + (bmArea.Top * dataStride);
                 byte* currentLineResult = greyscan0 + (y * greyStride); // We are using the 8-bit grey bitmap, so the stride is a hint about the #bytes/line
                 for (int x = 0; x < greyBMdata.Width; ++x)
                 {
