@@ -1738,8 +1738,8 @@ namespace LightgunMono
                     //This is so we can work out if the pixel is outside/along or inside the rectangle and move it accordingly
 
                     IntPoint topLeftCorner = new IntPoint(cornerPoints[0].X, cornerPoints[0].Y);
-                    IntPoint bottomLeftCorner = new IntPoint(cornerPoints[0].X, cornerPoints[0].Y);
                     IntPoint topRightCorner = new IntPoint(cornerPoints[0].X, cornerPoints[0].Y);
+                    IntPoint bottomLeftCorner = new IntPoint(cornerPoints[0].X, cornerPoints[0].Y);
                     IntPoint bottomRightCorner = new IntPoint(cornerPoints[0].X, cornerPoints[0].Y);
 
                     List<IntPoint> OrderedCornerPoints = cornerPoints.OrderBy(o => o.X).ToList();
@@ -1748,29 +1748,29 @@ namespace LightgunMono
                         topLeftCorner.X = OrderedCornerPoints[0].X;
                         topLeftCorner.Y = OrderedCornerPoints[0].Y;
 
-                        topRightCorner.X = OrderedCornerPoints[1].X;
-                        topRightCorner.Y = OrderedCornerPoints[1].Y;
+                        bottomLeftCorner.X = OrderedCornerPoints[1].X;
+                        bottomLeftCorner.Y = OrderedCornerPoints[1].Y;
                     }
                     else
                     {
                         topLeftCorner.X = OrderedCornerPoints[1].X;
                         topLeftCorner.Y = OrderedCornerPoints[1].Y;
 
-                        topRightCorner.X = OrderedCornerPoints[0].X;
-                        topRightCorner.Y = OrderedCornerPoints[0].Y;
+                        bottomLeftCorner.X = OrderedCornerPoints[0].X;
+                        bottomLeftCorner.Y = OrderedCornerPoints[0].Y;
                     }
                     if (OrderedCornerPoints[2].Y < OrderedCornerPoints[3].Y)
                     {
-                        bottomLeftCorner.X = OrderedCornerPoints[2].X;
-                        bottomLeftCorner.Y = OrderedCornerPoints[2].Y;
+                        topRightCorner.X = OrderedCornerPoints[2].X;
+                        topRightCorner.Y = OrderedCornerPoints[2].Y;
 
                         bottomRightCorner.X = OrderedCornerPoints[3].X;
                         bottomRightCorner.Y = OrderedCornerPoints[3].Y;
                     }
                     else
                     {
-                        bottomLeftCorner.X = OrderedCornerPoints[3].X;
-                        bottomLeftCorner.Y = OrderedCornerPoints[3].Y;
+                        topRightCorner.X = OrderedCornerPoints[3].X;
+                        topRightCorner.Y = OrderedCornerPoints[3].Y;
 
                         bottomRightCorner.X = OrderedCornerPoints[2].X;
                         bottomRightCorner.Y = OrderedCornerPoints[2].Y;
@@ -1778,9 +1778,9 @@ namespace LightgunMono
                     }
 
                     cornerPoints[0] = topLeftCorner;
-                    cornerPoints[1] = bottomLeftCorner;
+                    cornerPoints[1] = topRightCorner;
                     cornerPoints[2] = bottomRightCorner;
-                    cornerPoints[3] = topRightCorner;
+                    cornerPoints[3] = bottomLeftCorner;
 
                     //search the X of cornerpoint X/Y and see what we get
                     bool[,] SearchGrid = new bool[2, 2];
@@ -2474,8 +2474,8 @@ namespace LightgunMono
         public double[] WorkOutCentreOfQuad(List<IntPoint> corners,double OffsetX,double OffsetY,int CamWidth,int CamHeight)
         {
             IntPoint topLeftCorner = new IntPoint(corners[0].X, corners[0].Y);
-            IntPoint bottomLeftCorner = new IntPoint(corners[0].X, corners[0].Y);
             IntPoint topRightCorner = new IntPoint(corners[0].X, corners[0].Y);
+            IntPoint bottomLeftCorner = new IntPoint(corners[0].X, corners[0].Y);
             IntPoint bottomRightCorner = new IntPoint(corners[0].X, corners[0].Y);
 
             List<IntPoint> OrderedCornerPoints = corners.OrderBy(o => o.X).ToList();
@@ -2484,29 +2484,29 @@ namespace LightgunMono
                 topLeftCorner.X = OrderedCornerPoints[0].X;
                 topLeftCorner.Y = OrderedCornerPoints[0].Y;
 
-                topRightCorner.X = OrderedCornerPoints[1].X;
-                topRightCorner.Y = OrderedCornerPoints[1].Y;
+                bottomLeftCorner.X = OrderedCornerPoints[1].X;
+                bottomLeftCorner.Y = OrderedCornerPoints[1].Y;
             }
             else
             {
                 topLeftCorner.X = OrderedCornerPoints[1].X;
                 topLeftCorner.Y = OrderedCornerPoints[1].Y;
 
-                topRightCorner.X = OrderedCornerPoints[0].X;
-                topRightCorner.Y = OrderedCornerPoints[0].Y;
+                bottomLeftCorner.X = OrderedCornerPoints[0].X;
+                bottomLeftCorner.Y = OrderedCornerPoints[0].Y;
             }
             if (OrderedCornerPoints[2].Y < OrderedCornerPoints[3].Y)
             {
-                bottomLeftCorner.X = OrderedCornerPoints[2].X;
-                bottomLeftCorner.Y = OrderedCornerPoints[2].Y;
+                topRightCorner.X = OrderedCornerPoints[2].X;
+                topRightCorner.Y = OrderedCornerPoints[2].Y;
 
                 bottomRightCorner.X = OrderedCornerPoints[3].X;
                 bottomRightCorner.Y = OrderedCornerPoints[3].Y;
             }
             else
             {
-                bottomLeftCorner.X = OrderedCornerPoints[3].X;
-                bottomLeftCorner.Y = OrderedCornerPoints[3].Y;
+                topRightCorner.X = OrderedCornerPoints[3].X;
+                topRightCorner.Y = OrderedCornerPoints[3].Y;
 
                 bottomRightCorner.X = OrderedCornerPoints[2].X;
                 bottomRightCorner.Y = OrderedCornerPoints[2].Y;
@@ -2514,27 +2514,27 @@ namespace LightgunMono
             }
             
             List<IntPoint> ArrangedPoints = new List<IntPoint>();
-            if (CheckDistanceBetweenTwoPoints(topLeftCorner, bottomLeftCorner) > CheckDistanceBetweenTwoPoints(topLeftCorner, topRightCorner) || strGangstaSetting == "0")
+            if (CheckDistanceBetweenTwoPoints(topLeftCorner, topRightCorner) > CheckDistanceBetweenTwoPoints(topLeftCorner, bottomLeftCorner) || strGangstaSetting == "0")
             {
                 ArrangedPoints.Add(topLeftCorner);
-                ArrangedPoints.Add(bottomLeftCorner);
-                ArrangedPoints.Add(bottomRightCorner);
                 ArrangedPoints.Add(topRightCorner);
+                ArrangedPoints.Add(bottomRightCorner);
+                ArrangedPoints.Add(bottomLeftCorner);
             }
             else
             {
                 if (strGangstaSetting != "1")
                 {
-                    ArrangedPoints.Add(bottomLeftCorner);
-                    ArrangedPoints.Add(bottomRightCorner);
                     ArrangedPoints.Add(topRightCorner);
+                    ArrangedPoints.Add(bottomRightCorner);
+                    ArrangedPoints.Add(bottomLeftCorner);
                     ArrangedPoints.Add(topLeftCorner);
                 }
                 else
                 {
-                    ArrangedPoints.Add(topRightCorner);
-                    ArrangedPoints.Add(topLeftCorner);
                     ArrangedPoints.Add(bottomLeftCorner);
+                    ArrangedPoints.Add(topLeftCorner);
+                    ArrangedPoints.Add(topRightCorner);
                     ArrangedPoints.Add(bottomRightCorner);
                 }
             }
@@ -2543,40 +2543,40 @@ namespace LightgunMono
         public double[] GetXYPercentagesMatrix(List<IntPoint> corners, double CentreX, double CentreY, int CamWidth, int CamHeight)
         {
             IntPoint topLeftCorner = new IntPoint(corners[0].X, corners[0].Y);
-            IntPoint bottomLeftCorner = new IntPoint(corners[0].X, corners[0].Y);
             IntPoint topRightCorner = new IntPoint(corners[0].X, corners[0].Y);
+            IntPoint bottomLeftCorner = new IntPoint(corners[0].X, corners[0].Y);
             IntPoint bottomRightCorner = new IntPoint(corners[0].X, corners[0].Y);
 
-            //Process the corners so top left, bottom left, bottom right, top right is correct
+            //Process the corners so top left, top right, bottom right, bottom left is correct
             List<IntPoint> OrderedCornerPoints = corners.OrderBy(o => o.X).ToList();
             if (OrderedCornerPoints[0].Y < OrderedCornerPoints[1].Y)
             {
                 topLeftCorner.X = OrderedCornerPoints[0].X;
                 topLeftCorner.Y = OrderedCornerPoints[0].Y;
 
-                topRightCorner.X = OrderedCornerPoints[1].X;
-                topRightCorner.Y = OrderedCornerPoints[1].Y;
+                bottomLeftCorner.X = OrderedCornerPoints[1].X;
+                bottomLeftCorner.Y = OrderedCornerPoints[1].Y;
             }
             else
             {
                 topLeftCorner.X = OrderedCornerPoints[1].X;
                 topLeftCorner.Y = OrderedCornerPoints[1].Y;
 
-                topRightCorner.X = OrderedCornerPoints[0].X;
-                topRightCorner.Y = OrderedCornerPoints[0].Y;
+                bottomLeftCorner.X = OrderedCornerPoints[0].X;
+                bottomLeftCorner.Y = OrderedCornerPoints[0].Y;
             }
             if (OrderedCornerPoints[2].Y < OrderedCornerPoints[3].Y)
             {
-                bottomLeftCorner.X = OrderedCornerPoints[2].X;
-                bottomLeftCorner.Y = OrderedCornerPoints[2].Y;
+                topRightCorner.X = OrderedCornerPoints[2].X;
+                topRightCorner.Y = OrderedCornerPoints[2].Y;
 
                 bottomRightCorner.X = OrderedCornerPoints[3].X;
                 bottomRightCorner.Y = OrderedCornerPoints[3].Y;
             }
             else
             {
-                bottomLeftCorner.X = OrderedCornerPoints[3].X;
-                bottomLeftCorner.Y = OrderedCornerPoints[3].Y;
+                topRightCorner.X = OrderedCornerPoints[3].X;
+                topRightCorner.Y = OrderedCornerPoints[3].Y;
 
                 bottomRightCorner.X = OrderedCornerPoints[2].X;
                 bottomRightCorner.Y = OrderedCornerPoints[2].Y;
@@ -2587,29 +2587,29 @@ namespace LightgunMono
 
 
             List<IntPoint> ArrangedPoints = new List<IntPoint>();
-            if (CheckDistanceBetweenTwoPoints(topLeftCorner, bottomLeftCorner) > CheckDistanceBetweenTwoPoints(topLeftCorner, topRightCorner) || strGangstaSetting == "")
+            if (CheckDistanceBetweenTwoPoints(topLeftCorner, topRightCorner) > CheckDistanceBetweenTwoPoints(topLeftCorner, bottomLeftCorner) || strGangstaSetting == "")
             {
                 ArrangedPoints.Add(topLeftCorner);
-                ArrangedPoints.Add(bottomLeftCorner);
-                ArrangedPoints.Add(bottomRightCorner);
                 ArrangedPoints.Add(topRightCorner);
+                ArrangedPoints.Add(bottomRightCorner);
+                ArrangedPoints.Add(bottomLeftCorner);
                 GangstaActive = 0;
             }
             else
             {
                     if (strGangstaSetting != "1")
                     {
-                        ArrangedPoints.Add(bottomLeftCorner);
-                        ArrangedPoints.Add(bottomRightCorner);
                         ArrangedPoints.Add(topRightCorner);
+                        ArrangedPoints.Add(bottomRightCorner);
+                        ArrangedPoints.Add(bottomLeftCorner);
                         ArrangedPoints.Add(topLeftCorner);
                         GangstaActive = 2;
                     }
                     else
                     {
-                        ArrangedPoints.Add(topRightCorner);
-                        ArrangedPoints.Add(topLeftCorner);
                         ArrangedPoints.Add(bottomLeftCorner);
+                        ArrangedPoints.Add(topLeftCorner);
+                        ArrangedPoints.Add(topRightCorner);
                         ArrangedPoints.Add(bottomRightCorner);
                         GangstaActive = 1;
                     }

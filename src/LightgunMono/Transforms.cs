@@ -7,8 +7,7 @@ namespace LightgunMono
     /// <summary>
     /// The perspective transform between the camera image and the screen, taken as a CamWidth x CamHeight rectangle.
     /// ArrangedPoints are the screen's corners in the camera image as GetXYPercentagesMatrix and WorkOutCentreOfQuad
-    /// arrange them (their topLeftCorner, bottomLeftCorner, bottomRightCorner, topRightCorner): the corner at 0%,0%,
-    /// the one at 100%,0% (along the first percentage), at 100%,100% and at 0%,100%.
+    /// arrange them: the corner at 0%,0%, the one at 100%,0% (along the first percentage), at 100%,100% and at 0%,100%.
     /// For a gun held upright these are the image's top left, top right, bottom right and bottom left of the screen.
     /// </summary>
     public static class Transforms
